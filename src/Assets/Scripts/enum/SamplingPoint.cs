@@ -1,0 +1,5 @@
+enum SamplingPoint : int {
+	NINEOCLOCK = 0,
+	TWELVEOCLOCK = 1,
+	THREEOCLOCK = 2
+}
