@@ -5,7 +5,7 @@ using UnityPlayer;
 
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
 
-namespace LaserDials.Tests
+namespace LaserDialsTests
 {
     // The app started the README's way, in a fresh world with its own data folder; commands typed to the player.
     public sealed class App

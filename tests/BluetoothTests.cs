@@ -1,7 +1,7 @@
 using System.Linq;
 using Xunit;
 
-namespace LaserDials.Tests
+namespace LaserDialsTests
 {
     public class BluetoothTests
     {

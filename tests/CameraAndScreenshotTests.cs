@@ -3,7 +3,7 @@ using System.IO;
 using UnityEngine;
 using Xunit;
 
-namespace LaserDials.Tests
+namespace LaserDialsTests
 {
     public class CameraAndScreenshotTests
     {

@@ -1,6 +1,6 @@
 using Xunit;
 
-namespace LaserDials.Tests
+namespace LaserDialsTests
 {
     public class DistanceEntryTests
     {

@@ -1,7 +1,7 @@
 using System.Linq;
 using Xunit;
 
-namespace LaserDials.Tests
+namespace LaserDialsTests
 {
     // s2m 500, c2m 200, m2f 300, f2f 400 mm. With the readings at -90, 0 and 90 degrees, d = MY - SY:
     // vertical angle (-d9 + 2 d12 - d3) / (2 (s2m - 16)), offset -angle (c2m - 8) + (-MY9 + 2 MY12 - MY3) / 2;

@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using Xunit;
 
-namespace LaserDials.Tests
+namespace LaserDialsTests
 {
     // LaserDialsSensor's parsing of the units' replies and its linearisation.
     public class SensorReplyTests
