@@ -44,6 +44,7 @@ namespace LaserDialsTests
             {
                 Assert.InRange(unit.pot50k * (unit.pot10k + 1) / 10, 1820, 2020);
             }
+            Assert.Equal("+0.00", app.Show().Label("SValueLabel"));
             app.Run("spot S 1", "spot M 0.5", "wait 3");
             Shown mm = app.Show();
             Assert.Equal("-1.00", mm.Label("SValueLabel"));

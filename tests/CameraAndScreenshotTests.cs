@@ -51,10 +51,13 @@ namespace LaserDialsTests
         public void WithoutAutosaveNothingIsWritten()
         {
             App app = App.AtReview();
-            string printed = app.ReadDials("0 0", "0 0", "0 0") + app.Run("wait 2");
+            string printed = app.ReadDials("0.001 0", "0 0", "0 0") + app.Run("wait 2");
             Assert.Contains("screen: Result", printed);
             Assert.DoesNotContain("saved:", printed);
-            Assert.Null(app.Show().Label("filenameLabel"));
+            Shown result = app.Show();
+            Assert.Null(result.Label("filenameLabel"));
+            // a horizontal angle of -0.001/968 rounds to zero: shown without a sign of its own
+            Assert.Equal("+0.00", result.Label("angleHorizontalLabel"));
             Assert.False(Directory.Exists(Path.Combine(app.DataPath, Model.ALBUM_NAME)));
         }
     }

@@ -2,12 +2,12 @@ using UnityEngine;
 using System.Collections;
 
 public class LaserDials : MonoBehaviour {
-	private const string resultformatmmcoupl = "+0.00;-0.00";
-	private const string resultformatmmfoot = "+0.00;-0.00";
+	private const string resultformatmmcoupl = "+0.00;-0.00;+0.00";
+	private const string resultformatmmfoot = "+0.00;-0.00;+0.00";
 	private const string shimformatmm = "0.00";
 
-	private const string resultformatinchcoupl = "+0.0;-0.0";
-	private const string resultformatinchfoot = "+0;-0";
+	private const string resultformatinchcoupl = "+0.0;-0.0;+0.0";
+	private const string resultformatinchfoot = "+0;-0;+0";
 	private const string shimformatinch = "0";
 
 	private const int disconnected = 0;

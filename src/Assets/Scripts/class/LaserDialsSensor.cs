@@ -63,15 +63,15 @@ public class LaserDialsSensor : Sensor
 		if (float.IsNaN(Yval)) return "-----";
 		if (inch) {
 			if (this.sensorAddress == "1") {								//values "upside-down" for sensor 1 (scaleY -1 ) 
-				return mm2mils (Yoffset - Yval).ToString ("+0.0;-0.0");
+				return mm2mils (-(Yval - Yoffset)).ToString ("+0.0;-0.0;+0.0");
 			} else {
-				return mm2mils (Yval - Yoffset).ToString ("+0.0;-0.0");
+				return mm2mils (Yval - Yoffset).ToString ("+0.0;-0.0;+0.0");
 			}
 		} else {
 			if (this.sensorAddress == "1") {								//values "upside-down" for sensor 1 (scaleY -1 ) 
-				return (Yoffset - Yval).ToString ("+0.00;-0.00");
+				return (-(Yval - Yoffset)).ToString ("+0.00;-0.00;+0.00");
 			} else {
-				return (Yval - Yoffset).ToString ("+0.00;-0.00");
+				return (Yval - Yoffset).ToString ("+0.00;-0.00;+0.00");
 			}
 		}
 		
