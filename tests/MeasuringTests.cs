@@ -93,6 +93,8 @@ namespace LaserDialsTests
             Assert.Equal("Result", result.Screen);
             Assert.Equal("+0.02", result.Label("angleVerticalLabel"));
             Assert.Equal("+0.02", result.Label("angleHorizontalLabel"));
+
+            Assert.Contains("screen: Review", app.Run("tap ShimsButtonPressed", "wait 1", "tap ReturnToReview", "wait 1"));
         }
 
         [Fact]
