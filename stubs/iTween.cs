@@ -7,9 +7,6 @@ public class iTween
 {
     public enum EaseType
     {
-        linear,
-        easeInSine,
-        easeInOutSine,
         easeOutQuint
     }
 

@@ -38,7 +38,7 @@ namespace UnityEngine
             Component c = (Component)System.Activator.CreateInstance(type);
             c.gameObject = this;
             this.components.Add(c);
-            Engine.Added(this, c);
+            Engine.Added(c);
             return c;
         }
 

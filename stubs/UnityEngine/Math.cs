@@ -46,11 +46,6 @@ namespace UnityEngine
         {
             return a.x * b.x + a.y * b.y + a.z * b.z;
         }
-
-        public override string ToString()
-        {
-            return "(" + this.x.ToString("0.00") + ", " + this.y.ToString("0.00") + ", " + this.z.ToString("0.00") + ")";
-        }
     }
 
     public struct Quaternion
