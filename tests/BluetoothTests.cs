@@ -54,6 +54,12 @@ namespace LaserDialsTests
             Shown inch = app.Show();
             Assert.Equal("-39.4", inch.Label("SValueLabel"));
             Assert.Equal("-10.0", inch.Label("MValueLabel"));
+
+            // the beam off M's detector while adjusting: the adjustment times out, so no values follow
+            App dark = App.Connected();
+            dark.Run("spot M 9", "tap StartMeasurementOnClick", "wait 4", App.Keys("500"), "tap NumpadButtonDonePressed", "wait 30", "spot M 0.5", "wait 3");
+            Assert.False(dark.Player.LaserDials.measuring);
+            Assert.NotEqual("+0.50", dark.Show().Label("MValueLabel"));
         }
 
         [Fact]

@@ -206,6 +206,11 @@ namespace LaserDialsTests
             app.Run("resume", "wait 3");
             Assert.True(app.Player.LaserDials.measuring);
             Assert.Equal("+0.50", app.Show().Label("MValueLabel"));
+
+            // a resume with no pause before it: one sample moves one screen on
+            string sampled = app.Run("resume", "tap StartDialReadingButtonOnClick", "wait 4", "tap TakeSample", "wait 6");
+            Assert.Contains("screen: Dials12oclock", sampled);
+            Assert.DoesNotContain("screen: Dials3oclock", sampled);
         }
     }
 }

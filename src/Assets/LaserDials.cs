@@ -1598,7 +1598,7 @@ public class LaserDials : MonoBehaviour {
 		switch (comState) {
 			case 1:
 			comState = this.AdjustLasersLoop();
-			if (comState == 0 && this.OnLaserAdjusted != null) {
+			if (comState == 0 && this.adjustloopstate == 10 && this.OnLaserAdjusted != null) {
 				this.OnLaserAdjusted (true);
 			}
 			return true;
@@ -1695,7 +1695,7 @@ public class LaserDials : MonoBehaviour {
 				return 1;
 			}
 			iDiff = 1920 - iSum;
-			iAdjust = iDiff / this.step;
+			iAdjust = (float) iDiff / this.step;
 			if(iAdjust < 1f & iAdjust > -1f) {
 				if(iAdjust >= 0f){
 					iAdjust = 1f;

@@ -99,6 +99,7 @@ public class Main : UnityEngine.MonoBehaviour, MainController
     public UILabel SValueLabel;
     public UILabel MValueLabel;
     bool laserAdjusted;
+    bool applicationPaused;
     bool laserHit;
     bool adjustingLasersManually = false;
     public UnityEngine.GameObject SampleButton9;
@@ -306,6 +307,7 @@ public class Main : UnityEngine.MonoBehaviour, MainController
     {
         if (pauseStatus)
         {
+            this.applicationPaused = true;
             this.laserDials.OnConnectionChanged -= OnConnectionChanged;
             this.laserDials.OnDiscoveryChanged -= OnDiscoveryChanged;
             this.laserDials.OnBattery -= OnBatteryChanged;
@@ -317,8 +319,9 @@ public class Main : UnityEngine.MonoBehaviour, MainController
             this.laserDials.OnAutoconnectStarted -= OnAutoconnectStarted;
             this.lowBatteryPopupShown = false;
         }
-        else
+        else if (this.applicationPaused)
         {
+            this.applicationPaused = false;
             this.laserDials.OnConnectionChanged += OnConnectionChanged;
             this.laserDials.OnDiscoveryChanged += OnDiscoveryChanged;
             this.laserDials.OnBattery += OnBatteryChanged;
@@ -1715,6 +1718,7 @@ public class Main : UnityEngine.MonoBehaviour, MainController
         {
             case 0:
                 NGUITools.SetActive(this.shimsArrowFront, false);
+                this.shimsArrowFront = null;
                 break;
             case 1:
                 this.shimsArrowFront = shimsArrowFrontAddSmall;
@@ -1736,6 +1740,7 @@ public class Main : UnityEngine.MonoBehaviour, MainController
         {
             case 0:
                 NGUITools.SetActive(this.shimsArrowRear, false);
+                this.shimsArrowRear = null;
                 break;
             case 1:
                 this.shimsArrowRear = shimsArrowRearAddSmall;
@@ -2835,11 +2840,11 @@ public class Main : UnityEngine.MonoBehaviour, MainController
     {
         if (this.SMValues.gameObject.activeSelf)
         {
-            NGUITools.SetActive(this.SMValues, true);
+            NGUITools.SetActive(this.SMValues, false);
         }
         else
         {
-            NGUITools.SetActive(this.SMValues, false);
+            NGUITools.SetActive(this.SMValues, true);
         }
     }
 
@@ -2952,8 +2957,8 @@ public class Main : UnityEngine.MonoBehaviour, MainController
         laserDials.remeasure();
         model.ReturnToReview();
         NGUITools.SetActive(this.rotatingGhost, false);
-        rotatingGhost.transform.rotation = new UnityEngine.Quaternion(0, 0, 0, 0);
-        rotatingShaft.transform.rotation = new UnityEngine.Quaternion(0, 0, 0, 0);
+        rotatingGhost.transform.rotation = UnityEngine.Quaternion.identity;
+        rotatingShaft.transform.rotation = UnityEngine.Quaternion.identity;
 
         foreach (var item in gameObjectsToReset)
         {
@@ -2993,8 +2998,8 @@ public class Main : UnityEngine.MonoBehaviour, MainController
         laserDials.remeasure();
         model.ReturnToStart();
         NGUITools.SetActive(this.rotatingGhost, false);
-        rotatingGhost.transform.rotation = new UnityEngine.Quaternion(0, 0, 0, 0);
-        rotatingShaft.transform.rotation = new UnityEngine.Quaternion(0, 0, 0, 0);
+        rotatingGhost.transform.rotation = UnityEngine.Quaternion.identity;
+        rotatingShaft.transform.rotation = UnityEngine.Quaternion.identity;
 
         foreach (var item in gameObjectsToReset)
         {

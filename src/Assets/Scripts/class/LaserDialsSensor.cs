@@ -135,8 +135,7 @@ public class LaserDialsSensor : Sensor
 
     public bool setLaserOn()
     {														//switches the laser on
-		sendCommand ("S(Laser.On)");
-        return true;
+		return sendCommand ("S(Laser.On)");
     }
 
 	public bool setLaserOff()														//switches the laser off
