@@ -1392,12 +1392,12 @@ public class LaserDials : MonoBehaviour {
 	}
 	
 	private float getHoriAlignF1Float() {
-		float sum1 = this.c2mCalc - 8f + (this.m2fCalc + 8f);
+		float sum1 = this.c2mCalc - ROD_SENSOR_OFFSET + (this.m2fCalc + ROD_SENSOR_OFFSET);
 		return getHoriAlignOffsetFloat () + getHoriAlignAngleFloat () * sum1;
 	}
 	
 	private float getHoriAlignF2Float() {
-		float sum2 = this.c2mCalc - 8f + (this.m2fCalc + 8f) + this.f2fCalc;
+		float sum2 = this.c2mCalc - ROD_SENSOR_OFFSET + (this.m2fCalc + ROD_SENSOR_OFFSET) + this.f2fCalc;
 		return getHoriAlignOffsetFloat () + getHoriAlignAngleFloat () * sum2;
 	}
 
@@ -1805,52 +1805,52 @@ public class LaserDials : MonoBehaviour {
 
 	private float getF1V()
 	{
-		return getVOResult () + getVAResult () * (this.c2mCalc - 8 + (this.m2fCalc + 8));
+		return getVOResult () + getVAResult () * (this.c2mCalc - ROD_SENSOR_OFFSET + (this.m2fCalc + ROD_SENSOR_OFFSET));
 	}
 	private float getF2V()
 	{
-		return getVOResult () + getVAResult () * (this.c2mCalc - 8 + (this.m2fCalc + 8) + this.f2fCalc);
+		return getVOResult () + getVAResult () * (this.c2mCalc - ROD_SENSOR_OFFSET + (this.m2fCalc + ROD_SENSOR_OFFSET) + this.f2fCalc);
 	}
 	private float getF1H()
 	{
-		return getHOResult () + getHAResult () * (this.c2mCalc - 8 + (this.m2fCalc + 8));
+		return getHOResult () + getHAResult () * (this.c2mCalc - ROD_SENSOR_OFFSET + (this.m2fCalc + ROD_SENSOR_OFFSET));
 	}
 	private float getF2H()
 	{
-		return getHOResult () + getHAResult () * (this.c2mCalc - 8 + (this.m2fCalc + 8) + this.f2fCalc);
+		return getHOResult () + getHAResult () * (this.c2mCalc - ROD_SENSOR_OFFSET + (this.m2fCalc + ROD_SENSOR_OFFSET) + this.f2fCalc);
 	}
 	
 	private float getVAResult()
 	{
-		return - (((this.Measurepoints [0].MY - this.Measurepoints [0].SY) * (Mathf.Sin (this.Measurepoints [1].MR / 57.29577951f) - Mathf.Sin (this.Measurepoints [2].MR / 57.29577951f))
-			+ (this.Measurepoints [1].MY - this.Measurepoints [1].SY) * (Mathf.Sin (this.Measurepoints [2].MR / 57.29577951f) - Mathf.Sin (this.Measurepoints [0].MR / 57.29577951f))
-			+ (this.Measurepoints [2].MY - this.Measurepoints [2].SY) * (Mathf.Sin (this.Measurepoints [0].MR / 57.29577951f) - Mathf.Sin (this.Measurepoints [1].MR / 57.29577951f))) /
-			((this.s2mCalc - 16f) * (Mathf.Sin ((this.Measurepoints [0].MR - this.Measurepoints [1].MR) / 57.29577951f)
-			 + Mathf.Sin ((this.Measurepoints [1].MR - this.Measurepoints [2].MR) / 57.29577951f) + Mathf.Sin ((this.Measurepoints [2].MR - this.Measurepoints [0].MR) / 57.29577951f))));
+		return - (((this.Measurepoints [0].MY - this.Measurepoints [0].SY) * (Mathf.Sin (this.Measurepoints [1].MR / Mathf.Rad2Deg) - Mathf.Sin (this.Measurepoints [2].MR / Mathf.Rad2Deg))
+			+ (this.Measurepoints [1].MY - this.Measurepoints [1].SY) * (Mathf.Sin (this.Measurepoints [2].MR / Mathf.Rad2Deg) - Mathf.Sin (this.Measurepoints [0].MR / Mathf.Rad2Deg))
+			+ (this.Measurepoints [2].MY - this.Measurepoints [2].SY) * (Mathf.Sin (this.Measurepoints [0].MR / Mathf.Rad2Deg) - Mathf.Sin (this.Measurepoints [1].MR / Mathf.Rad2Deg))) /
+			((this.s2mCalc - 16f) * (Mathf.Sin ((this.Measurepoints [0].MR - this.Measurepoints [1].MR) / Mathf.Rad2Deg)
+			 + Mathf.Sin ((this.Measurepoints [1].MR - this.Measurepoints [2].MR) / Mathf.Rad2Deg) + Mathf.Sin ((this.Measurepoints [2].MR - this.Measurepoints [0].MR) / Mathf.Rad2Deg))));
 	}
 	private float getVOResult()
 	{
-		return -getVAResult () * (this.c2mCalc - 8f) - (this.Measurepoints [0].MY * (Mathf.Sin (this.Measurepoints [1].MR / 57.29577951f) - Mathf.Sin (this.Measurepoints [2].MR / 57.29577951f))
-			+ this.Measurepoints [1].MY * (Mathf.Sin (this.Measurepoints [2].MR / 57.29577951f) - Mathf.Sin (this.Measurepoints [0].MR / 57.29577951f))
-			+ this.Measurepoints [2].MY * (Mathf.Sin (this.Measurepoints [0].MR / 57.29577951f) - Mathf.Sin (this.Measurepoints [1].MR / 57.29577951f))) /
-			(Mathf.Sin ((this.Measurepoints [0].MR - this.Measurepoints [1].MR) / 57.29577951f)
-			 + Mathf.Sin ((this.Measurepoints [1].MR - this.Measurepoints [2].MR) / 57.29577951f) + Mathf.Sin ((this.Measurepoints [2].MR - this.Measurepoints [0].MR) / 57.29577951f));
+		return -getVAResult () * (this.c2mCalc - ROD_SENSOR_OFFSET) - (this.Measurepoints [0].MY * (Mathf.Sin (this.Measurepoints [1].MR / Mathf.Rad2Deg) - Mathf.Sin (this.Measurepoints [2].MR / Mathf.Rad2Deg))
+			+ this.Measurepoints [1].MY * (Mathf.Sin (this.Measurepoints [2].MR / Mathf.Rad2Deg) - Mathf.Sin (this.Measurepoints [0].MR / Mathf.Rad2Deg))
+			+ this.Measurepoints [2].MY * (Mathf.Sin (this.Measurepoints [0].MR / Mathf.Rad2Deg) - Mathf.Sin (this.Measurepoints [1].MR / Mathf.Rad2Deg))) /
+			(Mathf.Sin ((this.Measurepoints [0].MR - this.Measurepoints [1].MR) / Mathf.Rad2Deg)
+			 + Mathf.Sin ((this.Measurepoints [1].MR - this.Measurepoints [2].MR) / Mathf.Rad2Deg) + Mathf.Sin ((this.Measurepoints [2].MR - this.Measurepoints [0].MR) / Mathf.Rad2Deg));
 	}
 	private float getHAResult()
 	{
-		return ((this.Measurepoints [0].MY - this.Measurepoints [0].SY) * (Mathf.Cos (this.Measurepoints [1].MR / 57.29577951f) - Mathf.Cos (this.Measurepoints [2].MR / 57.29577951f))
-			+ (this.Measurepoints [1].MY - this.Measurepoints [1].SY) * (Mathf.Cos (this.Measurepoints [2].MR / 57.29577951f) - Mathf.Cos (this.Measurepoints [0].MR / 57.29577951f))
-			+ (this.Measurepoints [2].MY - this.Measurepoints [2].SY) * (Mathf.Cos (this.Measurepoints [0].MR / 57.29577951f) - Mathf.Cos (this.Measurepoints [1].MR / 57.29577951f))) /
-			((this.s2mCalc - 16f) * (Mathf.Sin ((this.Measurepoints [0].MR - this.Measurepoints [1].MR) / 57.29577951f)
-			 + Mathf.Sin ((this.Measurepoints [1].MR - this.Measurepoints [2].MR) / 57.29577951f) + Mathf.Sin ((this.Measurepoints [2].MR - this.Measurepoints [0].MR) / 57.29577951f)));
+		return ((this.Measurepoints [0].MY - this.Measurepoints [0].SY) * (Mathf.Cos (this.Measurepoints [1].MR / Mathf.Rad2Deg) - Mathf.Cos (this.Measurepoints [2].MR / Mathf.Rad2Deg))
+			+ (this.Measurepoints [1].MY - this.Measurepoints [1].SY) * (Mathf.Cos (this.Measurepoints [2].MR / Mathf.Rad2Deg) - Mathf.Cos (this.Measurepoints [0].MR / Mathf.Rad2Deg))
+			+ (this.Measurepoints [2].MY - this.Measurepoints [2].SY) * (Mathf.Cos (this.Measurepoints [0].MR / Mathf.Rad2Deg) - Mathf.Cos (this.Measurepoints [1].MR / Mathf.Rad2Deg))) /
+			((this.s2mCalc - 16f) * (Mathf.Sin ((this.Measurepoints [0].MR - this.Measurepoints [1].MR) / Mathf.Rad2Deg)
+			 + Mathf.Sin ((this.Measurepoints [1].MR - this.Measurepoints [2].MR) / Mathf.Rad2Deg) + Mathf.Sin ((this.Measurepoints [2].MR - this.Measurepoints [0].MR) / Mathf.Rad2Deg)));
 	}
 	private float getHOResult()
 	{
-		return -getHAResult () * (this.c2mCalc - 8f) + (this.Measurepoints [0].MY * (Mathf.Cos (this.Measurepoints [1].MR / 57.29577951f) - Mathf.Cos (this.Measurepoints [2].MR / 57.29577951f))
-			+ this.Measurepoints [1].MY * (Mathf.Cos (this.Measurepoints [2].MR / 57.29577951f) - Mathf.Cos (this.Measurepoints [0].MR / 57.29577951f))
-			+ this.Measurepoints [2].MY * (Mathf.Cos (this.Measurepoints [0].MR / 57.29577951f) - Mathf.Cos (this.Measurepoints [1].MR / 57.29577951f))) /
-			(Mathf.Sin ((this.Measurepoints [0].MR - this.Measurepoints [1].MR) / 57.29577951f)
-			 + Mathf.Sin ((this.Measurepoints [1].MR - this.Measurepoints [2].MR) / 57.29577951f) + Mathf.Sin ((this.Measurepoints [2].MR - this.Measurepoints [0].MR) / 57.29577951f));
+		return -getHAResult () * (this.c2mCalc - ROD_SENSOR_OFFSET) + (this.Measurepoints [0].MY * (Mathf.Cos (this.Measurepoints [1].MR / Mathf.Rad2Deg) - Mathf.Cos (this.Measurepoints [2].MR / Mathf.Rad2Deg))
+			+ this.Measurepoints [1].MY * (Mathf.Cos (this.Measurepoints [2].MR / Mathf.Rad2Deg) - Mathf.Cos (this.Measurepoints [0].MR / Mathf.Rad2Deg))
+			+ this.Measurepoints [2].MY * (Mathf.Cos (this.Measurepoints [0].MR / Mathf.Rad2Deg) - Mathf.Cos (this.Measurepoints [1].MR / Mathf.Rad2Deg))) /
+			(Mathf.Sin ((this.Measurepoints [0].MR - this.Measurepoints [1].MR) / Mathf.Rad2Deg)
+			 + Mathf.Sin ((this.Measurepoints [1].MR - this.Measurepoints [2].MR) / Mathf.Rad2Deg) + Mathf.Sin ((this.Measurepoints [2].MR - this.Measurepoints [0].MR) / Mathf.Rad2Deg));
 	}
 
 	private bool initCommunication (string name) {

@@ -209,9 +209,9 @@ public class LaserDialsSensor : Sensor
 					Int16 ry = Convert.ToInt16 (tempivalue, 16);
 					
 					if (this.sensorAddress == "1") {//rx, ry degrees = atan2(y,x)
-						this.Rval = -( (-Mathf.RoundToInt (Mathf.Atan2(ry, rx) * 57.29578f*100)/100f + 270) % 360 - 180);						//sensor 1 gives angles in other directions
+						this.Rval = -( (-Mathf.RoundToInt (Mathf.Atan2(ry, rx) * Mathf.Rad2Deg*100)/100f + 270) % 360 - 180);						//sensor 1 gives angles in other directions
 					} else if (this.sensorAddress == "2") {
-						this.Rval = -( (Mathf.RoundToInt (Mathf.Atan2 (ry, rx) * 57.29578f*100)/100f + 270) % 360 - 180);
+						this.Rval = -( (Mathf.RoundToInt (Mathf.Atan2 (ry, rx) * Mathf.Rad2Deg*100)/100f + 270) % 360 - 180);
 					}	//counter-clockwise
 					rxReturnString += "R,";
 				}
