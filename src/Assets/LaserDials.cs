@@ -1092,16 +1092,15 @@ public class LaserDials : MonoBehaviour {
 		} else {
 			float val = Mathf.Round(value*100f)/100f;
 			val *= (10);
-			int whole = (int)val;
-			float temp = (float)whole;
-			if(val - temp > 0.75f ){
-				return (temp+1f)/10;
+			float whole = (int)val;
+			if(val - whole > 0.75f ){
+				return (whole+1f)/10;
 			}
-			else if(val - temp > 0.25f) {
-				return (temp+0.5f)/10;
+			else if(val - whole > 0.25f) {
+				return (whole+0.5f)/10;
 			}
 			else {
-				return (temp)/10;
+				return (whole)/10;
 			}
 		}
 	}

@@ -933,9 +933,7 @@ public class Main : UnityEngine.MonoBehaviour, MainController
 
     public void ModelDidFinishAwake()
     {
-        bool firstTimeAppIsRunning = this.model.FirstTimeAppIsRunning;
-
-        if (firstTimeAppIsRunning)
+        if (this.model.FirstTimeAppIsRunning)
         {
             this.StartCoroutine(fadeInDarkMask());
             NGUITools.SetActive(this.settingsPanel, true);
@@ -2156,15 +2154,13 @@ public class Main : UnityEngine.MonoBehaviour, MainController
 
     public void AutosaveClicked()
     {
-        bool autosave = !model.Autosave;
-        model.Autosave = autosave;
+        model.Autosave = !model.Autosave;
         UpdateSettingsDrawer();
     }
 
     public void inclinometerClicked()
     {
-        bool inclinometer = !model.InclinometersOn;
-        model.InclinometersOn = inclinometer;
+        model.InclinometersOn = !model.InclinometersOn;
         UpdateSettingsDrawer();
         if (model.ActiveScreen.Id.Equals(DisplayScreenId.Dials12oclock) || model.ActiveScreen.Id.Equals(DisplayScreenId.Dials3oclock) || model.ActiveScreen.Id.Equals(DisplayScreenId.Dials9oclock))
         {
@@ -2270,7 +2266,7 @@ public class Main : UnityEngine.MonoBehaviour, MainController
     public static float defaultCameraSpeed = 1.5f;
     public static float defaultRotationSpeed = 2.5f * defaultCameraSpeed;
 
-    static float screenRatio = (float)UnityEngine.Screen.width / (float)UnityEngine.Screen.height;
+    static float screenRatio = (float)UnityEngine.Screen.width / UnityEngine.Screen.height;
 
     static int defaultScreenHeight = 720;
     static int settingsDrawerWidth = 890;
@@ -2298,12 +2294,12 @@ public class Main : UnityEngine.MonoBehaviour, MainController
         if (willAppear)
         {
             //if it is iphone5, first screen doesn't fit in screen
-            if (((float)UnityEngine.Screen.width / (float)UnityEngine.Screen.height) >= 1.6 &&
-                ((float)UnityEngine.Screen.width / (float)UnityEngine.Screen.height) < 1.74)
+            if (((float)UnityEngine.Screen.width / UnityEngine.Screen.height) >= 1.6 &&
+                ((float)UnityEngine.Screen.width / UnityEngine.Screen.height) < 1.74)
             {
                 benchmarkWidth = 345;
             }
-            endPos = -(screenRatio - ((float)settingsDrawerWidth / (float)benchmarkWidth));
+            endPos = -(screenRatio - ((float)settingsDrawerWidth / benchmarkWidth));
             
         }
         else
@@ -2586,21 +2582,21 @@ public class Main : UnityEngine.MonoBehaviour, MainController
                     this.laserDials.startSensorLoop();
                 }
             }
-            else if (connectedDevice.Equals(("D1")))
+            else if (connectedDevice.Equals("D1"))
             {
                 D1Text.text = foundDevices[0];
                 NGUITools.SetActive(this.D1Checkmark, true);
                 NGUITools.SetActive(this.D2, false);
                 NGUITools.SetActive(this.D3, false);
             } 
-            else if (connectedDevice.Equals(("D2")))
+            else if (connectedDevice.Equals("D2"))
             {
                 this.D2Text.text = foundDevices[1];
                 NGUITools.SetActive(this.D2Checkmark, true);
                 NGUITools.SetActive(this.D1, false);
                 NGUITools.SetActive(this.D3, false);
             }
-            else if (connectedDevice.Equals(("D3")))
+            else if (connectedDevice.Equals("D3"))
             {
                 this.D3Text.text = foundDevices[2];
                 NGUITools.SetActive(this.D3Checkmark, true);

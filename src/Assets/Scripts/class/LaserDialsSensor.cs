@@ -299,11 +299,11 @@ public class LaserDialsSensor : Sensor
 			
 			while ((iArray[index]<iSum)&&(index<36)) index += 2;
 			
-			fSlope=(float)(iArray[index + 1] - iArray[index - 1]) / (float)(iArray[index] - iArray[index - 2]);
+			fSlope=(float)(iArray[index + 1] - iArray[index - 1]) / (iArray[index] - iArray[index - 2]);
 
 			
 			
-			iX=(Int16)(iArray[index - 1] + (int)(fSlope * (float)(iSum - iArray[index - 2])));
+			iX=(Int16)(iArray[index - 1] + (int)(fSlope * (iSum - iArray[index - 2])));
 		}
 		else
 			iX=32765;
