@@ -1108,13 +1108,13 @@ public class LaserDials : MonoBehaviour {
 	private int getShimArrow(int foot) {
 		int arrow1 = 0;
 		int arrow2 = 0;
-		int hangeff = Mathf.Abs(getVertOffsTol ());
-		int hwinkeleff = Mathf.Abs(getVertAngTol ());
-		float test = this.getF1V ();
-		float test2 = this.getF2V ();
-		if(Mathf.Abs(test) < Mathf.Abs(test2))
+		int offsetTolClass = Mathf.Abs(getVertOffsTol ());
+		int angleTolClass = Mathf.Abs(getVertAngTol ());
+		float foot1value = this.getF1V ();
+		float foot2value = this.getF2V ();
+		if(Mathf.Abs(foot1value) < Mathf.Abs(foot2value))
 		{
-			switch (10 * hangeff + hwinkeleff)
+			switch (10 * offsetTolClass + angleTolClass)
 			{
 			case 11:
 				arrow1 = 0;
@@ -1134,12 +1134,12 @@ public class LaserDials : MonoBehaviour {
 				break;
 			}
 			if (arrow1 != 0 || arrow2 != 0) {
-				if (Mathf.Abs (test) < offsettol && Mathf.Abs (test2) < offsettol) {
+				if (Mathf.Abs (foot1value) < offsettol && Mathf.Abs (foot2value) < offsettol) {
 					arrow1 = 0;
 					arrow2 = 2;
-				} else if (Mathf.Abs (test) < offsettol || Mathf.Abs (test2) < offsettol) {
+				} else if (Mathf.Abs (foot1value) < offsettol || Mathf.Abs (foot2value) < offsettol) {
 					arrow1 = 0;
-					if (hwinkeleff > 2 || hangeff > 2) {
+					if (angleTolClass > 2 || offsetTolClass > 2) {
 						arrow2 = 4;
 					} else {
 						arrow2 = 2;
@@ -1149,7 +1149,7 @@ public class LaserDials : MonoBehaviour {
 		}
 		else
 		{
-			switch (10 * hangeff + hwinkeleff)
+			switch (10 * offsetTolClass + angleTolClass)
 			{
 			case 11:
 				arrow1 = 0;
@@ -1169,12 +1169,12 @@ public class LaserDials : MonoBehaviour {
 				break;
 			}
 			if (arrow1 != 0 || arrow2 != 0) {
-				if (Mathf.Abs (test) < offsettol && Mathf.Abs (test2) < offsettol) {
+				if (Mathf.Abs (foot1value) < offsettol && Mathf.Abs (foot2value) < offsettol) {
 					arrow2 = 0;
 					arrow1 = 2;
-				} else if (Mathf.Abs (test) < offsettol || Mathf.Abs (test2) < offsettol) {
+				} else if (Mathf.Abs (foot1value) < offsettol || Mathf.Abs (foot2value) < offsettol) {
 					arrow2 = 0;
-					if (hwinkeleff > 2 || hangeff > 2) {
+					if (angleTolClass > 2 || offsetTolClass > 2) {
 						arrow1 = 4;
 					} else {
 						arrow1 = 2;
@@ -1182,11 +1182,11 @@ public class LaserDials : MonoBehaviour {
 				}
 			}
 		}
-		if(test > 0)
+		if(foot1value > 0)
 		{
 			arrow1 += 1;
 		}
-		if(test2 > 0)
+		if(foot2value > 0)
 		{
 			arrow2 += 1;
 		}
@@ -1285,12 +1285,12 @@ public class LaserDials : MonoBehaviour {
 		if (!TDM.laserhit || !TDS.laserhit || (!force && ((mr < 87f && mr > 3f) || (mr > 93f || mr < -3f)))) {
 			return 0;
 		} else {
-			int hangeff = Mathf.Abs (getHoriOffsTolAlign());
-			int hwinkeleff = Mathf.Abs (getHoriAngTolAlign());
-			float test = this.getHoriAlignF1Float ();
-			float test2 = this.getHoriAlignF2Float ();
-			if (Mathf.Abs (test) < Mathf.Abs (test2)) {
-				switch (10 * hangeff + hwinkeleff) {
+			int offsetTolClass = Mathf.Abs (getHoriOffsTolAlign());
+			int angleTolClass = Mathf.Abs (getHoriAngTolAlign());
+			float foot1value = this.getHoriAlignF1Float ();
+			float foot2value = this.getHoriAlignF2Float ();
+			if (Mathf.Abs (foot1value) < Mathf.Abs (foot2value)) {
+				switch (10 * offsetTolClass + angleTolClass) {
 				case 11:
 					arrow1 = 0;
 					arrow2 = 0;
@@ -1309,12 +1309,12 @@ public class LaserDials : MonoBehaviour {
 					break;
 				}
 				if (arrow1 != 0 || arrow2 != 0) {
-					if (Mathf.Abs (test) < offsettol && Mathf.Abs (test2) < offsettol) {
+					if (Mathf.Abs (foot1value) < offsettol && Mathf.Abs (foot2value) < offsettol) {
 						arrow1 = 0;
 						arrow2 = 2;
-					} else if (Mathf.Abs (test) < offsettol || Mathf.Abs (test2) < offsettol) {
+					} else if (Mathf.Abs (foot1value) < offsettol || Mathf.Abs (foot2value) < offsettol) {
 						arrow1 = 0;
-						if (hwinkeleff > 2 || hangeff > 2) {
+						if (angleTolClass > 2 || offsetTolClass > 2) {
 							arrow2 = 4;
 						} else {
 							arrow2 = 2;
@@ -1322,7 +1322,7 @@ public class LaserDials : MonoBehaviour {
 					}
 				}
 			} else {
-				switch (10 * hangeff + hwinkeleff) {
+				switch (10 * offsetTolClass + angleTolClass) {
 				case 11:
 					arrow1 = 0;
 					arrow2 = 0;
@@ -1341,12 +1341,12 @@ public class LaserDials : MonoBehaviour {
 					break;
 				}
 				if (arrow1 != 0 || arrow2 != 0) {
-					if (Mathf.Abs (test) < offsettol && Mathf.Abs (test2) < offsettol) {
+					if (Mathf.Abs (foot1value) < offsettol && Mathf.Abs (foot2value) < offsettol) {
 						arrow2 = 0;
 						arrow1 = 2;
-					} else if (Mathf.Abs (test) < offsettol || Mathf.Abs (test2) < offsettol) {
+					} else if (Mathf.Abs (foot1value) < offsettol || Mathf.Abs (foot2value) < offsettol) {
 						arrow2 = 0;
-						if (hwinkeleff > 2 || hangeff > 2) {
+						if (angleTolClass > 2 || offsetTolClass > 2) {
 							arrow1 = 4;
 						} else {
 							arrow1 = 2;
@@ -1354,10 +1354,10 @@ public class LaserDials : MonoBehaviour {
 					}
 				}
 			}
-			if (test > 0) {
+			if (foot1value > 0) {
 				arrow1 += 1;
 			}
-			if (test2 > 0) {
+			if (foot2value > 0) {
 				arrow2 += 1;
 			}
 			if (foot == 2) {
